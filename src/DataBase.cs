@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Web.Security;
 using System.Security.Cryptography;
-using Microsoft.Web.Administration;
 using System.Management;
 using System.Web;
 using System.Web.UI;
