@@ -753,7 +753,7 @@ namespace SafeHost
                 conn.Open();
                 cmd.CommandText = "CREATE DATABASE " + QuoteMySqlName(user);
                 cmd.ExecuteNonQuery();
-                cmd.CommandText = "grant all privileges on " + QuoteMySqlName(user) + ".* to '" + EscapeMySqlLiteral(user) + "'@localhost identified by '" + EscapeMySqlLiteral(pwd) + "'";
+                cmd.CommandText = "grant all privileges on " + QuoteMySqlName(user) + ".* to '" + EscapeMySqlLiteral(user) + "'@'localhost' identified by '" + EscapeMySqlLiteral(pwd) + "'";
                 cmd.ExecuteNonQuery();
                 return true;
             }
@@ -804,9 +804,9 @@ namespace SafeHost
             {
                 conn.Open();
                 if (isGrant)
-                    cmd.CommandText = "grant all privileges on " + QuoteMySqlName(dbName) + ".* to '" + EscapeMySqlLiteral(dbName) + "'@localhost identified by '" + EscapeMySqlLiteral(pwd) + "'";
+                    cmd.CommandText = "grant all privileges on " + QuoteMySqlName(dbName) + ".* to '" + EscapeMySqlLiteral(dbName) + "'@'localhost' identified by '" + EscapeMySqlLiteral(pwd) + "'";
                 else
-                    cmd.CommandText = "revoke all privileges on " + QuoteMySqlName(dbName) + ".* from '" + EscapeMySqlLiteral(dbName) + "'@localhost";
+                    cmd.CommandText = "revoke all privileges on " + QuoteMySqlName(dbName) + ".* from '" + EscapeMySqlLiteral(dbName) + "'@'localhost'";
                 cmd.ExecuteNonQuery();
                 return true;
             }
