@@ -9,7 +9,7 @@ export SAFEHOST_FCGI_PORT=${SAFEHOST_FCGI_PORT:-9105}
 install_missing() {
     local missing=()
     for package in mono-complete mariadb-server mono-fastcgi-server4 libfcgi-bin; do
-        dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
+        dpkg-query -W -f '${Status}' "$package" 2>/dev/null | grep -q "ok installed" || missing+=("$package")
     done
     if [ ${#missing[@]} -gt 0 ]; then
         apt-get update -q
@@ -46,7 +46,7 @@ start_mariadb() {
 }
 
 start_example() {
-    pkill -f "fastcgi-server4.exe.*127.0.0.1:$SAFEHOST_FCGI_PORT" || true
+    pkill -f "fastcgi-mono-server4.exe.*127.0.0.1:$SAFEHOST_FCGI_PORT" || true
     setsid fastcgi-mono-server4 /applications=/:"$PWD/example/" /socket=tcp:127.0.0.1:"$SAFEHOST_FCGI_PORT" \
         >example/fastcgi.log 2>&1 </dev/null &
     wait_for bash -c "echo >/dev/tcp/127.0.0.1/$SAFEHOST_FCGI_PORT"
