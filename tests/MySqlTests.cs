@@ -12,13 +12,7 @@ namespace SafeHost.Tests
 
         private static bool CanUse(string user, string password)
         {
-            MySqlConnectionStringBuilder builder = new MySqlConnectionStringBuilder();
-            builder.Server = "localhost";
-            builder.UserID = user;
-            builder.Password = password;
-            builder.Database = user;
-            builder.Pooling = false;
-            using (MySqlConnection conn = new MySqlConnection(builder.ConnectionString))
+            using (MySqlConnection conn = new MySqlConnection("Server=localhost;Pooling=false;User ID=" + user + ";Password=" + password + ";Database=" + user))
             {
                 try
                 {
@@ -34,7 +28,7 @@ namespace SafeHost.Tests
 
         private static bool DatabaseExists(string name)
         {
-            using (MySqlConnection conn = new MySqlConnection("Server=localhost;User ID=" + Admin + ";Password=" + AdminPassword + ";Pooling=false"))
+            using (MySqlConnection conn = new MySqlConnection("Server=localhost;Pooling=false;User ID=" + Admin + ";Password=" + AdminPassword))
             using (MySqlCommand cmd = new MySqlCommand("select count(*) from information_schema.schemata where schema_name = @name", conn))
             {
                 conn.Open();
