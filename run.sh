@@ -46,10 +46,13 @@ start_mariadb() {
 }
 
 start_example() {
-    pkill -f "fastcgi-mono-server4.exe.*127.0.0.1:$SAFEHOST_FCGI_PORT" || true
+    local port=/dev/tcp/127.0.0.1/$SAFEHOST_FCGI_PORT
+    if pkill -f "fastcgi-mono-server4.exe.*127.0.0.1:$SAFEHOST_FCGI_PORT"; then
+        wait_for bash -c "! echo >$port"
+    fi
     setsid fastcgi-mono-server4 /applications=/:"$PWD/example/" /socket=tcp:127.0.0.1:"$SAFEHOST_FCGI_PORT" \
         >example/fastcgi.log 2>&1 </dev/null &
-    wait_for bash -c "echo >/dev/tcp/127.0.0.1/$SAFEHOST_FCGI_PORT"
+    wait_for bash -c "echo >$port"
 }
 
 case "${1:-}" in
