@@ -11,7 +11,6 @@ namespace System.Data.OleDb
 {
     public class OleDbConnection
     {
-        private readonly string dataSource = string.Empty;
         internal readonly SqliteConnection Sqlite;
 
         public OleDbConnection(string connectionString)
@@ -19,10 +18,9 @@ namespace System.Data.OleDb
             DbConnectionStringBuilder given = new DbConnectionStringBuilder();
             given.ConnectionString = connectionString;
             object source;
-            if (given.TryGetValue("Data Source", out source))
-                dataSource = source.ToString().Replace('\\', Path.DirectorySeparatorChar);
             SqliteConnectionStringBuilder sqlite = new SqliteConnectionStringBuilder();
-            sqlite.DataSource = dataSource;
+            if (given.TryGetValue("Data Source", out source))
+                sqlite.DataSource = source.ToString().Replace('\\', Path.DirectorySeparatorChar);
             sqlite.FailIfMissing = true;
             Sqlite = new SqliteConnection(sqlite.ToString());
         }
@@ -34,8 +32,6 @@ namespace System.Data.OleDb
 
         public void Open()
         {
-            if (!File.Exists(dataSource))
-                throw new FileNotFoundException("Could not find file '" + dataSource + "'.", dataSource);
             Sqlite.Open();
         }
 
