@@ -763,8 +763,11 @@ namespace SafeHost
             }
             finally
             {
-                cmd.CommandText = "flush privileges";
-                cmd.ExecuteNonQuery();
+                if (conn.State == ConnectionState.Open)
+                {
+                    cmd.CommandText = "flush privileges";
+                    cmd.ExecuteNonQuery();
+                }
                 conn.Close();
             }
         }
@@ -789,8 +792,11 @@ namespace SafeHost
             }
             finally
             {
-                cmd.CommandText = "flush privileges";
-                cmd.ExecuteNonQuery();
+                if (conn.State == ConnectionState.Open)
+                {
+                    cmd.CommandText = "flush privileges";
+                    cmd.ExecuteNonQuery();
+                }
                 conn.Close();
             }
         }
@@ -816,8 +822,11 @@ namespace SafeHost
             }
             finally
             {
-                cmd.CommandText = "flush privileges";
-                cmd.ExecuteNonQuery();
+                if (conn.State == ConnectionState.Open)
+                {
+                    cmd.CommandText = "flush privileges";
+                    cmd.ExecuteNonQuery();
+                }
                 conn.Close();
             }
         }

@@ -45,6 +45,14 @@ namespace SafeHost.Tests
         }
 
         [Fact]
+        public void WrongAdministratorPasswordAnswersFalse()
+        {
+            Assert.False(db.MYSQLCreate(Admin, "wrong", "sh_never", "customer-pw"));
+            Assert.False(db.MYSQLRights(Admin, "wrong", "sh_never", "customer-pw", true));
+            Assert.False(db.MYSQLDel(Admin, "wrong", "sh_never"));
+        }
+
+        [Fact]
         public void CustomerDatabaseLifecycle()
         {
             string name = "sh_" + db.RandomStr(10);
