@@ -297,7 +297,7 @@ namespace SafeHost
                         }
                         else
                         {
-                            str = @"'" + datas[i] + @"',";
+                            str = @"'" + EscapeSqlLiteral(datas[i]) + @"',";
                         }
                     }
                     else
@@ -308,7 +308,7 @@ namespace SafeHost
                         }
                         else
                         {
-                            str = @"'" + datas[i] + @"'";
+                            str = @"'" + EscapeSqlLiteral(datas[i]) + @"'";
                         }
                     }
                     result = result + str;
@@ -330,11 +330,11 @@ namespace SafeHost
                 {
                     if (i != datas.Length - 1)
                     {
-                        str = @"'" + datas[i] + @"',";
+                        str = @"'" + EscapeSqlLiteral(datas[i]) + @"',";
                     }
                     else
                     {
-                        str = @"'" + datas[i] + @"'";
+                        str = @"'" + EscapeSqlLiteral(datas[i]) + @"'";
                     }
                     result = result + str;
                 }
@@ -366,7 +366,7 @@ namespace SafeHost
                     }
                     else
                     {
-                        result = result + fields[i] + @"='" + values[i] + @"',";
+                        result = result + fields[i] + @"='" + EscapeSqlLiteral(values[i]) + @"',";
                     }
                 }
                 else
@@ -377,7 +377,7 @@ namespace SafeHost
                     }
                     else
                     {
-                        result = result + fields[fields.Length - 1] + @"='" + values[fields.Length - 1] + @"'";
+                        result = result + fields[fields.Length - 1] + @"='" + EscapeSqlLiteral(values[fields.Length - 1]) + @"'";
                     }
                 }
             }
@@ -393,9 +393,9 @@ namespace SafeHost
             string result = string.Empty;
             for (int i = 0; i < fields.Length - 1; i++)
             {
-                result = result + fields[i] + @"='" + values[i] + @"',";
+                result = result + fields[i] + @"='" + EscapeSqlLiteral(values[i]) + @"',";
             }
-            result = result + fields[fields.Length - 1] + @"='" + values[fields.Length - 1] + @"'";
+            result = result + fields[fields.Length - 1] + @"='" + EscapeSqlLiteral(values[fields.Length - 1]) + @"'";
             return result;
         }
 

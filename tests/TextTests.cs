@@ -20,6 +20,8 @@ namespace SafeHost.Tests
             Assert.Equal("1,'Ann',2", db.InsertString(new[] { "1", "Ann", "2" }, new[] { 0, 2 }));
             Assert.Equal("'1','Ann'", db.InsertString(new[] { "1", "Ann" }));
             Assert.Equal("insertargserror", db.InsertString(new[] { "1" }, new[] { 0, 1 }));
+            Assert.Equal("1,'O''Brien','it''s'", db.InsertString(new[] { "1", "O'Brien", "it's" }, new[] { 0 }));
+            Assert.Equal("'O''Brien','it''s'", db.InsertString(new[] { "O'Brien", "it's" }));
         }
 
         [Fact]
@@ -30,6 +32,8 @@ namespace SafeHost.Tests
             Assert.Equal("updatelengtherror", db.UpdateString(new[] { "id", "name" }, new[] { "1" }, new int[0]));
             Assert.Equal("updatelengtherror", db.UpdateString(new[] { "id" }, new[] { "1", "Ann" }));
             Assert.Equal("updateargserror", db.UpdateString(new[] { "id" }, new[] { "1" }, new[] { 0, 1 }));
+            Assert.Equal("name='O''Brien',note='it''s'", db.UpdateString(new[] { "name", "note" }, new[] { "O'Brien", "it's" }, new int[0]));
+            Assert.Equal("name='O''Brien',note='it''s'", db.UpdateString(new[] { "name", "note" }, new[] { "O'Brien", "it's" }));
         }
 
         [Fact]
