@@ -568,7 +568,7 @@ namespace SafeHost
         private bool MSSQLUpdate(string user, string password, string dbName, string dbpwd, string userName)
         {
             string strCon = "Provider=SQLOLEDB; Data Source=.;Initial Catalog=" + userName + ";User ID=" + user + ";Password=" + password + ";";
-            string sqlStr = "EXEC sp_addlogin  " + QuoteSqlName(dbName) + ",'" + EscapeSqlLiteral(dbpwd) + "','" + EscapeSqlLiteral(userName) + "'" + "EXEC sp_addsrvrolemember " + QuoteSqlName(dbName) + ",sysadmin " + "exec sp_adduser " + QuoteSqlName(dbName);
+            string sqlStr = "EXEC sp_addlogin  " + QuoteSqlName(dbName) + ",'" + EscapeSqlLiteral(dbpwd) + "','" + EscapeSqlLiteral(userName) + "'" + "exec sp_adduser " + QuoteSqlName(dbName) + "," + QuoteSqlName(dbName) + ",db_owner";
             OleDbConnection conn = new OleDbConnection(strCon);
             if (conn.State != ConnectionState.Open)
                 conn.Open();
