@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Data;
+using System.Configuration;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.IO;
@@ -591,9 +592,9 @@ namespace SafeHost
         }
         private bool DeleteSqlLogin(string userName)
         {
-            string strConn = ".";
+            string strConn = ConfigurationManager.AppSettings["MSSQLAdminConnection"];
 
-            SqlConnection sqlConn = new SqlConnection("Data Source="+strConn+";User ID=sa;Password=SA_PASSWORD_PLACEHOLDER;Initial Catalog=master;");
+            SqlConnection sqlConn = new SqlConnection(strConn);
             if (sqlConn.State != ConnectionState.Open)
                 sqlConn.Open();
             string sqlStr = "Drop login "+QuoteSqlName(userName)+" Drop user "+QuoteSqlName(userName);
@@ -651,7 +652,7 @@ namespace SafeHost
         }
         private bool ChangeSQLPassword(string dbName, string oldPwd, string newPwd)
         {
-            string strConn = "Data Source=.;User ID=sa;Password=SA_PASSWORD_PLACEHOLDER;Initial Catalog=master;";
+            string strConn = ConfigurationManager.AppSettings["MSSQLAdminConnection"];
             SqlConnection sqlConn = new SqlConnection(strConn);
             if (sqlConn.State != ConnectionState.Open)
                 sqlConn.Open();
@@ -677,7 +678,7 @@ namespace SafeHost
         }
         public bool MSSQLOff(string dbName, bool isOff)
         {
-            string strConn = "Data Source=.;User ID=sa;Password=SA_PASSWORD_PLACEHOLDER;Initial Catalog=master;";
+            string strConn = ConfigurationManager.AppSettings["MSSQLAdminConnection"];
             SqlConnection sqlConn = new SqlConnection(strConn);
             if (sqlConn.State != ConnectionState.Open)
                 sqlConn.Open();
