@@ -636,6 +636,7 @@ namespace SafeHost
                 try
                 {
                     cmd.ExecuteNonQuery();
+                    return true;
                 }
                 catch (OleDbException)
                 {
@@ -648,6 +649,7 @@ namespace SafeHost
                     conn.Close();
                 }
             }
+            conn.Close();
             return false;
         }
         private bool ChangeSQLPassword(string dbName, string oldPwd, string newPwd)
