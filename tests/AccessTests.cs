@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SafeHost.Tests
 {
-    // Jobs 1 to 5 and 13 on a database file made here (an empty file is an empty SQLite database
+    // Access data on a database file made here (an empty file is an empty SQLite database
     // for the OLE DB stand-in), filled through the library itself.
     public class AccessTests : IDisposable
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SafeHost.Tests
 {
-    // Jobs 8 and 9; the restore inside a request goes to the example site that run.sh starts.
+    // Access backup and restore; the restore inside a request goes to the example site that run.sh starts.
     public class BackupTests
     {
         private readonly DataBase db = new DataBase();

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace SafeHost.Tests
 {
-    // Job 12 against the MariaDB server that run.sh starts, with the administrator account it makes.
+    // MySQL databases against the MariaDB server that run.sh starts, with the administrator account it makes.
     public class MySqlTests
     {
         private const string Admin = "safehost_admin";

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace SafeHost.Tests
 {
-    // Jobs 6, 7, 10 and 11: password hash, SQL pieces and input cleaning, DES, random strings.
+    // Password hash, SQL pieces and input cleaning, DES, random strings.
     public class TextTests
     {
         private readonly DataBase db = new DataBase();
