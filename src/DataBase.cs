@@ -429,7 +429,7 @@ namespace SafeHost
             return flag;
         }
 
-        private string l(string s)
+        private string SwapEnds(string s)
         {
             if (s.Length < 2)
                 return s;
@@ -439,7 +439,7 @@ namespace SafeHost
                 string s2 = s.Substring(s.Length - 1, 1);
                 string s3 = s.Substring(1, s.Length - 2);
                 if (s3.Length > 3)
-                    s3 = l(s3);
+                    s3 = SwapEnds(s3);
                 return s2 + s3 + s1;
             }
         }
@@ -450,7 +450,7 @@ namespace SafeHost
             byte[] chArr = new byte[inputStr.Length + 1];
             int n = 0;
             if (inputStr.Length > 1)
-                inputStr = l(inputStr);
+                inputStr = SwapEnds(inputStr);
             foreach (char c in inputStr)
             {
                 chArr[n] = (byte)c;
