@@ -24,7 +24,7 @@ namespace SafeHost
 
         private DataSet myDataSet;
 
-        private static byte[] iv = new byte[] { (byte)0x12, (byte)0x34, (byte)0x56, (byte)0x78, (byte)0x90, (byte)0xab, (byte)0xcd, (byte)0xef };
+        private static byte[] iv = new byte[] { 0x12, 0x34, 0x56, 0x78, 0x90, 0xab, 0xcd, 0xef };
 
         public string ConnectionString
         {
@@ -129,9 +129,9 @@ namespace SafeHost
             DataSet myds = new DataSet();
             DataTable dt = new DataTable();
             int I = (pageIndex - 1) * pageSize;
-            if ((int)(ds.Tables[0].Rows.Count - (pageIndex - 1) * pageSize) <= pageSize)
+            if (ds.Tables[0].Rows.Count - (pageIndex - 1) * pageSize <= pageSize)
             {
-                pageSize = (int)(ds.Tables[0].Rows.Count - (pageIndex - 1) * pageSize);
+                pageSize = ds.Tables[0].Rows.Count - (pageIndex - 1) * pageSize;
             }
             int Loop = I + pageSize;
             dt = ds.Tables[0].Clone();
@@ -895,7 +895,7 @@ namespace SafeHost
             for (int i = 0; i < len; i++)
             {
                 int iRandNum = NextRandom(random, NextRandom(random, 0, i), 26);
-                str = str + array[iRandNum].ToString();
+                str = str + array[iRandNum];
             }
             return str;
         }
