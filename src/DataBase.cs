@@ -249,8 +249,7 @@ namespace SafeHost
             {
                 CloseConnection();
             }
-            TimeSpan span1 = System.DateTime.Now - start;
-            return Convert.ToInt32(span1.TotalSeconds);
+            return Convert.ToInt32((System.DateTime.Now - start).TotalSeconds);
         }
 
         public string FilterStr(string Str)
@@ -458,8 +457,7 @@ namespace SafeHost
             }
             foreach (byte b in chArr)
                 inputStr += b.ToString();
-            string sOut = FormsAuthentication.HashPasswordForStoringInConfigFile(inputStr, "MD5").Trim();
-            return sOut;
+            return FormsAuthentication.HashPasswordForStoringInConfigFile(inputStr, "MD5").Trim();
         }
 
         public bool Login(string sql, string[] info)
@@ -838,11 +836,10 @@ namespace SafeHost
             try
             {
                 byte[] rgbKey = Encoding.UTF8.GetBytes(encryptKey.Substring(0, 8));
-                byte[] rgbIV = iv;
                 byte[] inputByteArray = Encoding.UTF8.GetBytes(encryptString);
                 DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
                 MemoryStream mStream = new MemoryStream();
-                CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
+                CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbKey, iv), CryptoStreamMode.Write);
                 cStream.Write(inputByteArray, 0, inputByteArray.Length);
                 cStream.FlushFinalBlock();
                 return Convert.ToBase64String(mStream.ToArray());
@@ -858,11 +855,10 @@ namespace SafeHost
             try
             {
                 byte[] rgbKey = Encoding.UTF8.GetBytes(decryptKey.Substring(0, 8));
-                byte[] rgbIV = iv;
                 byte[] inputByteArray = Convert.FromBase64String(decryptString);
                 DESCryptoServiceProvider DCSP = new DESCryptoServiceProvider();
                 MemoryStream mStream = new MemoryStream();
-                CryptoStream cStream = new CryptoStream(mStream, DCSP.CreateDecryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
+                CryptoStream cStream = new CryptoStream(mStream, DCSP.CreateDecryptor(rgbKey, iv), CryptoStreamMode.Write);
                 cStream.Write(inputByteArray, 0, inputByteArray.Length);
                 cStream.FlushFinalBlock();
                 return Encoding.UTF8.GetString(mStream.ToArray());
