@@ -128,17 +128,17 @@ namespace SafeHost
             DataSet ds = this.GetDataSet(sql);
             DataSet myds = new DataSet();
             DataTable dt = new DataTable();
-            int I = (pageIndex - 1) * pageSize;
+            int firstRow = (pageIndex - 1) * pageSize;
             if (ds.Tables[0].Rows.Count - (pageIndex - 1) * pageSize <= pageSize)
             {
                 pageSize = ds.Tables[0].Rows.Count - (pageIndex - 1) * pageSize;
             }
-            int Loop = I + pageSize;
+            int endRow = firstRow + pageSize;
             dt = ds.Tables[0].Clone();
             int i = 0;
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
-                if (i >= I && i < Loop)
+                if (i >= firstRow && i < endRow)
                 {
                     dt.Rows.Add(dr.ItemArray);
                 }
