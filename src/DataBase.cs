@@ -890,7 +890,7 @@ namespace SafeHost
             RandomNumberGenerator random = RandomNumberGenerator.Create();
             for (int i = 0; i < len; i++)
             {
-                int iRandNum = NextRandom(random, NextRandom(random, 0, i), 26);
+                int iRandNum = NextRandom(random, NextRandom(random, 0, i), array.Length);
                 str = str + array[iRandNum];
             }
             return str;
